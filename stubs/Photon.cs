@@ -16,7 +16,7 @@ namespace Photon.Realtime
 {
     public enum ClientState { PeerCreated, Joined, ConnectedToMasterServer, Disconnected }
 
-    public enum DisconnectCause { None, DisconnectByClientLogic }
+    public enum DisconnectCause { DisconnectByClientLogic }
 
     public class Player
     {

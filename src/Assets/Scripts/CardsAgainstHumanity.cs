@@ -148,6 +148,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
         Debug.Log("StartGame!");
         InitializeWhiteDeck();
         InitializeBlackDeck();
+        LocalBlackEmpty = LocalBlackFilled = DrawBlack().text;
 
         if (PhotonNetwork.IsMasterClient)
         {
@@ -259,9 +260,9 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
             foreach (Player player in PhotonNetwork.PlayerList)
                 sortedDict.Add(player.NickName, player.GetScore());
 
-            sortedDict.OrderBy(key => key.Value);
+            sortedDict = sortedDict.OrderByDescending(key => key.Value).ToDictionary(key => key.Key, key => key.Value);
             if (sortedDict.Count > 3)
-                sortedDict.Remove(sortedDict.ElementAt(0).Key);
+                sortedDict.Remove(sortedDict.ElementAt(sortedDict.Count - 1).Key);
 
             StartCoroutine(EndOfGame(sortedDict));
         }
@@ -423,7 +424,10 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
 
     public CardJson DrawBlack()
     {
-        return new CardJson();
+        CardJson card = BlackDeck.FirstOrDefault() ?? new CardJson() { text = "SONO FINITE LE CARTE", color = "BLACK" };
+        BlackDeck.Remove(card);
+
+        return card;
     }
     #endregion
 }
