@@ -24,13 +24,11 @@ namespace Photon.Realtime
         public string NickName { get; internal set; }
         public Hashtable CustomProperties { get; } = new Hashtable();
 
-        public bool SetCustomProperties(Hashtable propertiesToSet)
+        public void SetCustomProperties(Hashtable propertiesToSet)
         {
             foreach (KeyValuePair<object, object> property in propertiesToSet)
                 CustomProperties[property.Key] = property.Value;
-            foreach (Photon.Pun.MonoBehaviourPunCallbacks target in Photon.Pun.PhotonNetwork.callbackTargets.ToArray())
-                target.OnPlayerPropertiesUpdate(this, propertiesToSet);
-            return true;
+            Photon.Pun.PhotonNetwork.CallTargets(target => target.OnPlayerPropertiesUpdate(this, propertiesToSet));
         }
     }
 }
@@ -58,15 +56,20 @@ namespace Photon.Pun
         public static void LeaveRoom()
         {
             NetworkClientState = ClientState.ConnectedToMasterServer;
-            foreach (MonoBehaviourPunCallbacks target in callbackTargets.ToArray())
-                target.OnLeftRoom();
+            CallTargets(target => target.OnLeftRoom());
         }
 
         public static void Disconnect()
         {
             NetworkClientState = ClientState.Disconnected;
+            CallTargets(target => target.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
+        }
+
+        // a target may leave the list while it is called
+        internal static void CallTargets(Action<MonoBehaviourPunCallbacks> callback)
+        {
             foreach (MonoBehaviourPunCallbacks target in callbackTargets.ToArray())
-                target.OnDisconnected(DisconnectCause.DisconnectByClientLogic);
+                callback(target);
         }
     }
 

@@ -182,7 +182,9 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, new JsonSerializerOptions { IncludeFields = true });
+        private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+
+        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
     }
 
     public class HeaderAttribute : Attribute
