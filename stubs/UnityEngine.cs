@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
@@ -148,6 +149,11 @@ namespace UnityEngine
         }
     }
 
+    public static class Random
+    {
+        public static int Range(int minInclusive, int maxExclusive) => System.Random.Shared.Next(minInclusive, maxExclusive);
+    }
+
     public static class Time
     {
         public static float deltaTime => 1 / 64f;
@@ -177,7 +183,19 @@ namespace UnityEngine
         // the assets the host puts under their names
         public static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
-        public static Object Load(string path) => assets.GetValueOrDefault(path);
+        // else the text assets: the .json files that the build copies to Assets/Resources beside the program
+        public static Object Load(string path)
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", path + ".json");
+            return assets.GetValueOrDefault(path) ?? (File.Exists(file) ? new TextAsset { text = File.ReadAllText(file) } : null);
+        }
+
+        public static T Load<T>(string path) where T : Object => Load(path) as T;
+    }
+
+    public class TextAsset : Object
+    {
+        public string text { get; internal set; }
     }
 
     public static class JsonUtility

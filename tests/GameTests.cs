@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -14,7 +15,7 @@ using Xunit;
 
 public class GameTests
 {
-    private static string[] Deck(string file) => File.ReadAllText("Assets/Resources/" + file).Split('|')
+    private static string[] Deck(string file) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets/Resources", file)).Split('|')
         .Select(card => JsonDocument.Parse(card).RootElement.GetProperty("text").GetString()).ToArray();
 
     private static void StartRound(params string[] nickNames)
@@ -36,6 +37,8 @@ public class GameTests
     [Fact]
     public void LevelLoadWaitsForEveryPlayerThenTheCountdownStartsTheGame()
     {
+        // a built player runs from any folder
+        Directory.SetCurrentDirectory(Path.GetTempPath());
         GameHost.LoadGameScene("Anna", "Bruno", "Carla");
         PlayerLoop.RunFrames();
         PhotonNetwork.PlayerList[1].SetCustomProperties(new Hashtable { { GameDatabase.PLAYER_LOADED_LEVEL, true } });
@@ -53,17 +56,24 @@ public class GameTests
     }
 
     [Fact]
-    public void DealGivesEachPlayerTheNextTenWhiteCardsAndShowsTheFirstBlackCard()
+    public void DealGivesEachPlayerTenWhiteCardsOfTheShuffledDeckAndShowsTheFirstBlackCard()
     {
         StartRound("Anna", "Bruno", "Carla", "Dario");
         Player[] players = PhotonNetwork.PlayerList;
         string[] dealt = players.SelectMany(player => Enumerable.Range(0, 10).Select(i => (string)player.CustomProperties["PlayerHand" + i])).ToArray();
 
         Assert.True((bool)players[0].CustomProperties[GameDatabase.PLAYER_TURN]);
-        Assert.Equal(Deck("ListWhites.json").Concat(Enumerable.Repeat("SONO FINITE LE CARTE", 8)), dealt);
+        Assert.NotEqual(Deck("ListWhites.json"), dealt.Take(32));
+        Assert.Equal(Deck("ListWhites.json").Order(), dealt.Take(32).Order());
+        Assert.Equal(Enumerable.Repeat("SONO FINITE LE CARTE", 8), dealt.Skip(32));
         Assert.Equal(dealt.Take(10), GameHost.Hand.Select(card => card.UIText.text));
         Assert.False((bool)players[0].CustomProperties[GameDatabase.PLAYER_REQUIRED_UI_UPDATE]);
         Assert.Equal(Deck("ListBlacks.json")[0], GameHost.Game.LocalBlackDisplay.text);
+
+        // another player's hand arrives before the server confirms the local reset: the local hand stays as it is
+        players[0].CustomProperties[GameDatabase.PLAYER_REQUIRED_UI_UPDATE] = true;
+        players[1].SetCustomProperties(new Hashtable { { GameDatabase.PLAYER_REQUIRED_UI_UPDATE, true } });
+        Assert.Equal(10, GameHost.Hand.Length);
     }
 
     [Fact]
@@ -116,6 +126,13 @@ public class GameTests
         Assert.StartsWith("Classifica\n1> Anna - 5 Punti\n2> Dario - 3 Punti\n3> Bruno - 0 Punti\n\n\n", GameHost.Game.InfoText.text);
         GameHost.Wait(10);
         Assert.Equal(ClientState.Disconnected, PhotonNetwork.NetworkClientState);
+        Assert.Equal("Menu", SceneManager.ActiveSceneName);
+
+        GameHost.LoadGameScene("Anna", "Bruno");
+        PlayerLoop.RunFrames();
+        GameHost.Game.EndGameForScore();
+        Assert.StartsWith("Classifica\n1> Anna - 5 Punti\n2> Bruno - 0 Punti\n3>  - 0 Punti\n\n\n", GameHost.Game.InfoText.text);
+        GameHost.Wait(10);
         Assert.Equal("Menu", SceneManager.ActiveSceneName);
     }
 }

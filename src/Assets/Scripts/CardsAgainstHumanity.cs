@@ -65,8 +65,8 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
         {
             InfoText.text = string.Format("Classifica\n1> {0} - {1} Punti\n2> {2} - {3} Punti\n3> {4} - {5} Punti\n\n\nRitorno al menu' principale tra {6} secondi",
                 winners.ElementAt(0).Key, winners.ElementAt(0).Value,
-                winners.ElementAt(1).Key, winners.ElementAt(1).Value,
-                winners.ElementAt(2).Key, winners.ElementAt(2).Value, timer.ToString("n2"));
+                winners.ElementAtOrDefault(1).Key, winners.ElementAtOrDefault(1).Value,
+                winners.ElementAtOrDefault(2).Key, winners.ElementAtOrDefault(2).Value, timer.ToString("n2"));
 
             yield return new WaitForEndOfFrame();
 
@@ -99,7 +99,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
         CheckEndOfGame();
 
         // Aggiorna la UI (carte dalla mano, rappresenta una variabile da aggiungere al database nella sezione proprietà giocatore)
-        if (changedProps.ContainsKey("PlayerUpdateUI"))
+        if (targetPlayer.ActorNumber == PhotonNetwork.LocalPlayer.ActorNumber && changedProps.ContainsKey("PlayerUpdateUI"))
         {
             if (PhotonNetwork.LocalPlayer.CustomProperties.TryGetValue("PlayerUpdateUI", out object value))
             {
@@ -323,7 +323,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
     public void InitializeWhiteDeck()
     {
         WhiteDeck = new List<CardJson>();
-        string json = File.ReadAllText("./Assets/Resources/ListWhites.json");
+        string json = Resources.Load<TextAsset>("ListWhites").text;
         string[] arrayOfCards = json.Split('|');
 
         foreach (string card in arrayOfCards)
@@ -336,7 +336,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
     public void InitializeBlackDeck()
     {
         BlackDeck = new List<CardJson>();
-        string json = File.ReadAllText("./Assets/Resources/ListBlacks.json");
+        string json = Resources.Load<TextAsset>("ListBlacks").text;
         string[] arrayOfCards = json.Split('|');
 
         foreach (string card in arrayOfCards)
@@ -411,7 +411,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
     {
         if (WhiteDeck.Count >= 1)
         {
-            CardJson card = WhiteDeck.First();
+            CardJson card = WhiteDeck[Random.Range(0, WhiteDeck.Count)];
             WhiteDeck.Remove(card);
 
             return card;
