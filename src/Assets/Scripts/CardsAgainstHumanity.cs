@@ -176,13 +176,13 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
                     {"PlayerUpdateUI", true },
                 };
 
-                HereToSuffer(player, props2);
+                SetPlayerProperties(player, props2);
             }
         }
     }
-    public void HereToSuffer(Player pl, ExitGames.Client.Photon.Hashtable ps)
+    public void SetPlayerProperties(Player player, Hashtable props)
     {
-        pl.SetCustomProperties(ps);
+        player.SetCustomProperties(props);
     }
     private bool CheckAllPlayerLoadedLevel()
     {
