@@ -159,24 +159,24 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
             // Rimane sincronizzato
             foreach (Player player in PhotonNetwork.PlayerList)
             {
-                List<CardJson> jsonCheck = DrawHand();
+                List<CardJson> hand = DrawHand();
 
-                ExitGames.Client.Photon.Hashtable props2 = new ExitGames.Client.Photon.Hashtable()
+                Hashtable handProps = new Hashtable()
                 {
-                    {"PlayerHand0", jsonCheck[ 0].text },
-                    {"PlayerHand1", jsonCheck[ 1].text },
-                    {"PlayerHand2", jsonCheck[ 2].text },
-                    {"PlayerHand3", jsonCheck[ 3].text },
-                    {"PlayerHand4", jsonCheck[ 4].text },
-                    {"PlayerHand5", jsonCheck[ 5].text },
-                    {"PlayerHand6", jsonCheck[ 6].text },
-                    {"PlayerHand7", jsonCheck[ 7].text },
-                    {"PlayerHand8", jsonCheck[ 8].text },
-                    {"PlayerHand9", jsonCheck[ 9].text },
+                    {"PlayerHand0", hand[0].text },
+                    {"PlayerHand1", hand[1].text },
+                    {"PlayerHand2", hand[2].text },
+                    {"PlayerHand3", hand[3].text },
+                    {"PlayerHand4", hand[4].text },
+                    {"PlayerHand5", hand[5].text },
+                    {"PlayerHand6", hand[6].text },
+                    {"PlayerHand7", hand[7].text },
+                    {"PlayerHand8", hand[8].text },
+                    {"PlayerHand9", hand[9].text },
                     {"PlayerUpdateUI", true },
                 };
 
-                SetPlayerProperties(player, props2);
+                SetPlayerProperties(player, handProps);
             }
         }
     }
@@ -294,12 +294,12 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
 
     public void ResetBlackCard()
     {
-        Hashtable hmm = new Hashtable()
+        Hashtable props = new Hashtable()
         {
             { "PlayerOutputCard", "" }
         };
 
-        PhotonNetwork.LocalPlayer.SetCustomProperties(hmm);
+        PhotonNetwork.LocalPlayer.SetCustomProperties(props);
     }
 
     public void Update()
@@ -387,12 +387,12 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
             // Se è vero resetto
             if ((bool)updateui)
             {
-                Hashtable hsah = new Hashtable()
+                Hashtable props = new Hashtable()
                 {
                     { "PlayerUpdateUI", false },
                 };
 
-                PhotonNetwork.LocalPlayer.SetCustomProperties(hsah);
+                PhotonNetwork.LocalPlayer.SetCustomProperties(props);
             }
         }
     }
