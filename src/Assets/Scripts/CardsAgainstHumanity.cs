@@ -328,8 +328,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
 
         foreach (string card in arrayOfCards)
         {
-            CardJson jsonCheck = JsonUtility.FromJson<CardJson>(card);
-            WhiteDeck.Add(jsonCheck);
+            WhiteDeck.Add(JsonUtility.FromJson<CardJson>(card));
         }
     }
 
@@ -341,8 +340,7 @@ public class CardsAgainstHumanity : MonoBehaviourPunCallbacks
 
         foreach (string card in arrayOfCards)
         {
-            CardJson jsonCheck = JsonUtility.FromJson<CardJson>(card);
-            BlackDeck.Add(jsonCheck);
+            BlackDeck.Add(JsonUtility.FromJson<CardJson>(card));
         }
     }
 
